@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class World
 {
-    public const string LevelName = "Level ground", RaiseName = "Raise ground";
+    public const string LevelName = "Level ground", RaiseName = "Raise ground", PathName = "Path";
 
     public readonly GameObject Root, LevelPiece, RaisePiece, PickaxeDig, Hoe, Pickaxe;
     public readonly PieceTable HoePieces;
@@ -47,6 +47,8 @@ public class World
             s.m_raiseRadius = 2f;
             s.m_raiseDelta = 0.5f;
         });
+        // A piece that changes no height, listed after raise ground.
+        GameObject path = TerrainPiece(prefabs, "path_v2", PathName, s => { });
         Piece raise = RaisePiece.GetComponent<Piece>();
         raise.m_resources = new[] { new Piece.Requirement() };
         raise.m_craftingStation = Child(prefabs, "Workbench").AddComponent<CraftingStation>();
@@ -63,6 +65,7 @@ public class World
         HoePieces.m_pieces.Add(LevelPiece);
         if (withRaise)
             HoePieces.m_pieces.Add(RaisePiece);
+        HoePieces.m_pieces.Add(path);
         Hoe = Child(prefabs, "Hoe");
         Hoe.AddComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = HoePieces;
         Pickaxe = Child(prefabs, "PickaxeAntler");
@@ -74,7 +77,7 @@ public class World
         Db = WakeObjectDB(Hoe, Pickaxe);
 
         Player = Child(Root, "Player").AddComponent<Player>();
-        Player.m_knownPieces.UnionWith(new[] { LevelName, RaiseName });
+        Player.m_knownPieces.UnionWith(new[] { LevelName, RaiseName, PathName });
         // Earlier strokes in this process lie more than 90 s back.
         Time.time += 1000f;
     }

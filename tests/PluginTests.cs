@@ -20,4 +20,24 @@ public class PluginTests : HostTest
         Assert.Equal(new[] { "ObjectDB.Awake", "ObjectDB.CopyOtherDB", "PieceTable.UpdateAvailable", "Player.TryPlacePiece",
             "Player.UpdatePlacementGhost", "Settings.Serialize", "TerrainComp.InternalDoOperation" }, patched);
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void DetailedLog_writes_the_setup_dig_and_level_lines_only_when_on(bool on)
+    {
+        string log = Output(() =>
+        {
+            Start("[9 - Debug]\nDetailedLog = " + on + "\n");
+            World.EquipHoe();
+            World.Select("Dig");
+            World.Frame(-10f, -10f, attack: true);
+            World.Select(World.LevelName);
+            World.Frame(4f, 0f, attack: true);
+        });
+
+        Assert.Equal(on, log.Contains("[setup] added Dig to the hoe"));
+        Assert.Equal(on, log.Contains("[dig] at (-10.00, 0.00, -10.00)"));
+        Assert.Equal(on, log.Contains("[level] stroke at 0.00 (from your feet), change -0.80 m, worst -1.20 m"));
+    }
 }
