@@ -24,6 +24,7 @@ public abstract class HostTest : System.IDisposable
         Directory.SetCurrentDirectory(Dir);
         // A new load patches anew; the last one's patches go first, so none runs twice.
         new Harmony(Plugin.GUID).UnpatchAll(Plugin.GUID);
+        World?.Destroy();
         World = new World(World.LoadPlugin(), ground ?? Slope, withRaise);
         return World;
     }
