@@ -5,9 +5,8 @@ using System;
 using System.Linq;
 
 var loader = World.LoadPlugin();
-// Flat at 0 west of x = 0, rising 0.2 m per metre to the east.
+// Flat at 0 west of x = 0, rising 0.2 m per metre to the east; the player stands at (0, 0).
 World world = new World(loader, (x, z) => Math.Max(0f, 0.2f * x));
-world.Player.transform.position = new UnityEngine.Vector3(0f, 0f, 0f);
 world.EquipHoe();
 Console.WriteLine("Hoe menu: " + string.Join(", ", world.Menu.Select(p => p.m_name)));
 

@@ -37,18 +37,19 @@ public class Player : MonoBehaviour
 
     public void Message(MessageHud.MessageType type, string msg) => System.Console.WriteLine("[message " + type + "] " + msg);
 
+    GameObject Selected => m_buildPieces != null ? m_buildPieces.GetSelectedPrefab() : null;
+
     void Update()
     {
         UpdatePlacementGhost();
-        GameObject selected = m_buildPieces != null ? m_buildPieces.GetSelectedPrefab() : null;
+        GameObject selected = Selected;
         if (selected != null && ZInput.GetButton("Attack"))
             TryPlacePiece(selected.GetComponent<Piece>());
     }
 
     void UpdatePlacementGhost()
     {
-        GameObject selected = m_buildPieces != null ? m_buildPieces.GetSelectedPrefab() : null;
-        if (selected == null)
+        if (Selected == null)
         {
             m_placementGhost?.SetActive(false);
             return;
