@@ -11,18 +11,14 @@ public class Object
 {
     public virtual string name { get; set; }
 
-    public static GameObject Instantiate(GameObject original, Transform parent)
-    {
-        GameObject copy = Clone(original, parent);
-        copy.name = original.name + "(Clone)";
-        GameObject.Wake(copy);
-        return copy;
-    }
+    public static GameObject Instantiate(GameObject original, Transform parent) => Instantiate(original, parent, original.transform.position);
 
     /// <summary>Places a clone at a world position, with no parent, as the game places pieces.</summary>
-    public static GameObject Instantiate(GameObject original, Vector3 position)
+    public static GameObject Instantiate(GameObject original, Vector3 position) => Instantiate(original, null, position);
+
+    static GameObject Instantiate(GameObject original, Transform parent, Vector3 position)
     {
-        GameObject copy = Clone(original, null);
+        GameObject copy = Clone(original, parent);
         copy.name = original.name + "(Clone)";
         copy.transform.position = position;
         GameObject.Wake(copy);

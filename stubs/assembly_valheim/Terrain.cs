@@ -123,20 +123,30 @@ public class Heightmap : MonoBehaviour
     internal Vector3 VertexToWorld(int x, int y) =>
         new Vector3(transform.position.x + (x - m_width / 2f) * m_scale, 0f, transform.position.z + (y - m_width / 2f) * m_scale);
 
+    /// <summary>The point in vertex units: 0 to m_width across the grid.</summary>
+    void ToGrid(Vector3 worldPos, out float x, out float y)
+    {
+        x = (worldPos.x - transform.position.x) / m_scale + m_width / 2f;
+        y = (worldPos.z - transform.position.z) / m_scale + m_width / 2f;
+    }
+
     /// <summary>The nearest vertex; outside the grid when the point is.</summary>
     public void WorldToVertex(Vector3 worldPos, out int x, out int y)
     {
-        x = Mathf.RoundToInt((worldPos.x - transform.position.x) / m_scale + m_width / 2f);
-        y = Mathf.RoundToInt((worldPos.z - transform.position.z) / m_scale + m_width / 2f);
+        ToGrid(worldPos, out float fx, out float fy);
+        x = Mathf.RoundToInt(fx);
+        y = Mathf.RoundToInt(fy);
     }
 
     /// <summary>The active heightmap that covers the point, or null.</summary>
     internal static Heightmap Find(Vector3 worldPos)
     {
         foreach (Heightmap h in s_heightmaps)
-            if (h.gameObject.activeInHierarchy && System.Math.Abs(worldPos.x - h.transform.position.x) <= h.m_width * h.m_scale / 2f
-                && System.Math.Abs(worldPos.z - h.transform.position.z) <= h.m_width * h.m_scale / 2f)
+        {
+            h.ToGrid(worldPos, out float fx, out float fy);
+            if (h.gameObject.activeInHierarchy && fx >= 0f && fy >= 0f && fx <= h.m_width && fy <= h.m_width)
                 return h;
+        }
         return null;
     }
 
@@ -147,8 +157,7 @@ public class Heightmap : MonoBehaviour
         Heightmap h = Find(worldPos);
         if (h == null)
             return false;
-        float fx = (worldPos.x - h.transform.position.x) / h.m_scale + h.m_width / 2f;
-        float fy = (worldPos.z - h.transform.position.z) / h.m_scale + h.m_width / 2f;
+        h.ToGrid(worldPos, out float fx, out float fy);
         int x = System.Math.Min((int)fx, h.m_width - 1), y = System.Math.Min((int)fy, h.m_width - 1);
         float tx = fx - x, ty = fy - y;
         int row = h.m_width + 1, i = y * row + x;
