@@ -25,30 +25,30 @@ internal static class Level
     /// Reflection handles to private game members, resolved once when the class initialises; the
     /// small helpers below read or write through them on every call.
     /// </summary>
-    static readonly FieldInfo GhostI = AccessTools.Field(typeof(Player), "m_placementGhost");
-    static readonly FieldInfo PiecesI = AccessTools.Field(typeof(Player), "m_buildPieces");
-    static readonly FieldInfo StatusI = AccessTools.Field(typeof(Player), "m_placementStatus");
-    static readonly FieldInfo ModifiedI = AccessTools.Field(typeof(TerrainComp), "m_modifiedHeight");
-    static readonly FieldInfo LevelDeltaI = AccessTools.Field(typeof(TerrainComp), "m_levelDelta");
-    static readonly FieldInfo HmapI = AccessTools.Field(typeof(TerrainComp), "m_hmap");
-    static readonly FieldInfo WidthI = AccessTools.Field(typeof(TerrainComp), "m_width");
-    static readonly MethodInfo GhostValidM = AccessTools.Method(typeof(Player), "SetPlacementGhostValid");
-    static readonly MethodInfo LevelM = AccessTools.Method(typeof(TerrainComp), "LevelTerrain");
+    static readonly FieldInfo GhostField = AccessTools.Field(typeof(Player), "m_placementGhost");
+    static readonly FieldInfo PiecesField = AccessTools.Field(typeof(Player), "m_buildPieces");
+    static readonly FieldInfo StatusField = AccessTools.Field(typeof(Player), "m_placementStatus");
+    static readonly FieldInfo ModifiedField = AccessTools.Field(typeof(TerrainComp), "m_modifiedHeight");
+    static readonly FieldInfo LevelDeltaField = AccessTools.Field(typeof(TerrainComp), "m_levelDelta");
+    static readonly FieldInfo HmapField = AccessTools.Field(typeof(TerrainComp), "m_hmap");
+    static readonly FieldInfo WidthField = AccessTools.Field(typeof(TerrainComp), "m_width");
+    static readonly MethodInfo SetGhostValidMethod = AccessTools.Method(typeof(Player), "SetPlacementGhostValid");
+    static readonly MethodInfo LevelTerrainMethod = AccessTools.Method(typeof(TerrainComp), "LevelTerrain");
 
-    static GameObject GhostF(Player p) => GhostI.GetValue(p) as GameObject;
-    static PieceTable PiecesF(Player p) => PiecesI.GetValue(p) as PieceTable;
+    static GameObject GetGhost(Player p) => GhostField.GetValue(p) as GameObject;
+    static PieceTable GetPieces(Player p) => PiecesField.GetValue(p) as PieceTable;
     /// <summary>
     /// The placement status is compared by its enum member name, so no reference to the game's
     /// private enum type is needed; SetInvalid likewise parses the member name against the field's
     /// own type.
     /// </summary>
-    static bool StatusValid(Player p) => StatusI.GetValue(p).ToString() == "Valid";
-    static void SetInvalid(Player p) => StatusI.SetValue(p, System.Enum.Parse(StatusI.FieldType, "Invalid"));
+    static bool StatusValid(Player p) => StatusField.GetValue(p).ToString() == "Valid";
+    static void SetInvalid(Player p) => StatusField.SetValue(p, System.Enum.Parse(StatusField.FieldType, "Invalid"));
 
-    static bool[] ModifiedF(TerrainComp t) => ModifiedI.GetValue(t) as bool[];
-    static float[] LevelDeltaF(TerrainComp t) => LevelDeltaI.GetValue(t) as float[];
-    static Heightmap HmapF(TerrainComp t) => HmapI.GetValue(t) as Heightmap;
-    static int WidthF(TerrainComp t) => (int)WidthI.GetValue(t);
+    static bool[] GetModified(TerrainComp t) => ModifiedField.GetValue(t) as bool[];
+    static float[] GetLevelDelta(TerrainComp t) => LevelDeltaField.GetValue(t) as float[];
+    static Heightmap GetHmap(TerrainComp t) => HmapField.GetValue(t) as Heightmap;
+    static int GetWidth(TerrainComp t) => (int)WidthField.GetValue(t);
 
     // Share of the level radius that is levelled a second time, at the stroke's height.
     internal const float FlatMiddle = 0.85f;
@@ -117,14 +117,14 @@ internal static class Level
         if (tc == null)
             return false;
 
-        Heightmap hmap = HmapF(tc);
-        bool[] mod = ModifiedF(tc);
-        float[] ld = LevelDeltaF(tc);
+        Heightmap hmap = GetHmap(tc);
+        bool[] mod = GetModified(tc);
+        float[] ld = GetLevelDelta(tc);
         if (hmap == null || mod == null || ld == null)
             return false;
 
         hmap.WorldToVertex(at, out int vx, out int vy);
-        int w = WidthF(tc) + 1;
+        int w = GetWidth(tc) + 1;
         if (vx < 0 || vy < 0 || vx >= w || vy >= w)
             return false;
         // Vertices run width+1 to a row: with width 64, vertex (3, 2) sits at 2 * 65 + 3 = 133.
@@ -210,8 +210,8 @@ internal static class Level
         if (!Plugin.SmartLevel.Value || __instance != Player.m_localPlayer)
             return;
 
-        GameObject ghost = GhostF(__instance);
-        PieceTable pieces = PiecesF(__instance);
+        GameObject ghost = GetGhost(__instance);
+        PieceTable pieces = GetPieces(__instance);
         if (ghost == null || !ghost.activeSelf || pieces == null || !IsLevelOp(pieces.GetSelectedPrefab(), out TerrainOp op))
             return;
         // Placements already invalid for other reasons are left alone and get no target.
@@ -275,7 +275,7 @@ internal static class Level
             // The status becomes Invalid and the ghost is passed false; _pending stays false, so
             // this aim is never remembered as a stroke.
             SetInvalid(__instance);
-            GhostValidM?.Invoke(__instance, new object[] { false });
+            SetGhostValidMethod?.Invoke(__instance, new object[] { false });
             return;
         }
 
@@ -305,7 +305,7 @@ internal static class Level
         // aims can then continue at its height.
         if (!__result || !_pending || __instance != Player.m_localPlayer)
             return;
-        GameObject ghost = GhostF(__instance);
+        GameObject ghost = GetGhost(__instance);
         _lastH = _pendingH;
         _lastAt = Time.time;
         // Taken from the ghost that Ghost moved, falling back to the player when there is no
@@ -322,11 +322,11 @@ internal static class Level
     {
         // There is no player check here, so every levelling operation reaching a terrain compiler
         // is affected; none is while SmartLevel is off.
-        if (!Plugin.SmartLevel.Value || LevelM == null || modifier == null || !modifier.m_level || modifier.m_raise)
+        if (!Plugin.SmartLevel.Value || LevelTerrainMethod == null || modifier == null || !modifier.m_level || modifier.m_raise)
             return;
         // Levels once more at the operation's height over FlatMiddle of its radius, for radius 3
         // that is 2.55 m, keeping its square setting.
-        LevelM.Invoke(__instance, new object[] { pos + Vector3.up * modifier.m_levelOffset, modifier.m_levelRadius * FlatMiddle, modifier.m_square });
+        LevelTerrainMethod.Invoke(__instance, new object[] { pos + Vector3.up * modifier.m_levelOffset, modifier.m_levelRadius * FlatMiddle, modifier.m_square });
     }
 
     internal static void OnGUI()
