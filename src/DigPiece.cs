@@ -179,12 +179,12 @@ internal static class DigPiece
         List<List<Piece>> groups = t.Field<List<List<Piece>>>("m_availablePiecesByCategory").Value;
         if (groups == null)
             return;
-        // With category 100 the piece goes into every category list; otherwise only into the list
+        // With category All the piece goes into every category list; otherwise only into the list
         // at its own category index.
         int cat = (int)p.m_category;
         for (int i = 0; i < groups.Count; i++)
         {
-            if (cat != 100 && i != cat)
+            if (cat != (int)Piece.PieceCategory.All && i != cat)
                 continue;
             List<Piece> list = groups[i];
             // Right after the entry whose object is named raise_v2, else at the end of the list.
