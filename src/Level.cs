@@ -157,9 +157,9 @@ internal static class Level
                     continue;
 
                 // Keep pits and faces out: neighbours roughly level with it too
-                Ground(p + new Vector3(0.5f, 0f, 0f), out float n2);
-                Ground(p + new Vector3(0f, 0f, 0.5f), out float n3);
-                if (Mathf.Abs(n2 - sh) > 0.1f || Mathf.Abs(n3 - sh) > 0.1f)
+                Ground(p + new Vector3(0.5f, 0f, 0f), out float hx);
+                Ground(p + new Vector3(0f, 0f, 0.5f), out float hz);
+                if (Mathf.Abs(hx - sh) > 0.1f || Mathf.Abs(hz - sh) > 0.1f)
                     continue;
                 hs.Add(sh);
             }
