@@ -239,8 +239,7 @@ internal static class Level
         else
         {
             // Terrain under the player, or the player's own y where no heightmap answers.
-            Ground(__instance.transform.position, out float feetH);
-            target = feetH;
+            Ground(__instance.transform.position, out target);
             _from = "your feet";
         }
 
