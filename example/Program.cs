@@ -5,8 +5,8 @@ using System;
 using System.Linq;
 
 var loader = World.LoadPlugin();
-// Flat at 0 west of x = 0, rising 0.2 m per metre to the east; the player stands at (0, 0).
-World world = new World(loader, (x, z) => Math.Max(0f, 0.2f * x));
+// The player stands at (0, 0) on World.Slope.
+World world = new World(loader, World.Slope);
 world.EquipHoe();
 Console.WriteLine("Hoe menu: " + string.Join(", ", world.Menu.Select(p => p.m_name)));
 

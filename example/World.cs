@@ -82,6 +82,9 @@ public class World
         Time.time += 1000f;
     }
 
+    /// <summary>Flat at 0 west of x = 0, rising 0.2 m per metre to the east.</summary>
+    public static float Slope(float x, float z) => System.Math.Max(0f, 0.2f * x);
+
     static GameObject Child(GameObject parent, string name)
     {
         GameObject go = new GameObject(name);

@@ -14,9 +14,6 @@ public abstract class HostTest : System.IDisposable
 
     protected World World;
 
-    /// <summary>Flat at 0 west of x = 0, rising 0.2 m per metre to the east.</summary>
-    protected static float Slope(float x, float z) => System.Math.Max(0f, 0.2f * x);
-
     protected World Start(string cfg = "", System.Func<float, float, float> ground = null, bool withRaise = true)
     {
         Directory.CreateDirectory(Path.Combine(Dir, "BepInEx", "config"));
@@ -25,7 +22,7 @@ public abstract class HostTest : System.IDisposable
         // A new load patches anew; the last one's patches go first, so none runs twice.
         new Harmony(Plugin.GUID).UnpatchAll(Plugin.GUID);
         World?.Destroy();
-        World = new World(World.LoadPlugin(), ground ?? Slope, withRaise);
+        World = new World(World.LoadPlugin(), ground ?? World.Slope, withRaise);
         return World;
     }
 
